@@ -35,13 +35,10 @@ namespace RoyalTS
                     Console.WriteLine($"error: {path} not found");
                     errors++;
                 }
-                else if (new FileInfo(path).Length == 0)
-                {
-                    Console.WriteLine($"warning: {path} is empty");
-                }
                 else
                 {
-                    Console.WriteLine($"opened {path} ({new FileInfo(path).Length} bytes)");
+                    var length = new FileInfo(path).Length;
+                    Console.WriteLine(length == 0 ? $"warning: {path} is empty" : $"opened {path} ({length} bytes)");
                 }
             }
 
