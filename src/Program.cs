@@ -89,6 +89,10 @@ namespace RoyalTS.Cli
                         Console.WriteLine(line);
                     }
                 }
+
+                // The last line has no reset after it when the output does not end with a newline;
+                // resetting here keeps its colour off standard error and the user's terminal.
+                Console.ResetColor();
             }
 
             if (!string.IsNullOrEmpty(stdError))
