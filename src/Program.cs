@@ -11,12 +11,12 @@ namespace RoyalTS.Cli
     {
         private static int Main(string[] args)
         {
-            var rawArgs = Environment.GetCommandLineArgs()[0]; // path to this file
+            var programPath = Environment.GetCommandLineArgs()[0];
             var rawCommandline = Environment.CommandLine;
             // Strips the program path from the raw command line so the arguments reach the child
             // exactly as typed; a leading quote is trimmed because a quoted path leaves its
             // closing quote behind.
-            var rawParams = rawCommandline.Remove(rawCommandline.IndexOf(rawArgs), rawArgs.Length).TrimStart('"');
+            var rawParams = rawCommandline.Remove(rawCommandline.IndexOf(programPath), programPath.Length).TrimStart('"');
             // The first remaining character is the separator after the path and is dropped; with
             // no arguments the child gets an empty string.
             var fixedParams = (rawParams.Length > 0 ? rawParams.Substring(1) : "").Replace("\"", "\"\"\""); // Triple each quote for escaping
